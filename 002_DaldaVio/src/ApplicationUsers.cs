@@ -1,0 +1,90 @@
+using System;
+using System.Collections.Generic;
+using System.Net.NetworkInformation;
+using System.IO;
+using System.Windows.Forms;
+using System.Xml;
+using ArmorSecurity;
+
+namespace DaldaVio
+{
+    public class ApplicationUsers
+    {
+        public static string LoggedInFile = Path.GetDirectoryName(Application.ExecutablePath) + "\\LogInFile.xml";
+        public int AutoID { get; set; }
+        public string UserID { get; set; }
+        public List<string> MacAddressess { get; set; }
+        public string EmailID { get; set; }
+        public string FullName { get; set; }
+        public string Password { get; set; }
+        public UserCurrentStatus CurrentStatus { get; set; }
+        public DateTime DateTime { get; set; }
+        public UserStatus Status { get; set; }
+
+        public static List<ApplicationUsers> AllApplicationUsers()
+        {
+            DataAccessLayer dl = new DataAccessLayer();
+            return dl.ApplicationUsers();
+        }
+
+        public static string NewAppUser(ApplicationUsers apUser)
+        {
+            DataAccessLayer dl = new DataAccessLayer();
+            return dl.NewApplicatication(apUser);
+        }
+
+        public static void ResetPassword(string emailID)
+        {
+        }
+
+        public static bool SendUserActivationEmail(ApplicationUsers apUser)
+        {
+            string activationCode = "https://passwords.securevault.example/verify/activate.aspx?emailID=" + apUser.EmailID;
+
+            string mailBody = BusinessAccessLayer.PopulateActivationEmailBody(
+                apUser.FullName,
+                activationCode
+                );
+
+            if (SMTPEmailClient.SendMail(
+                apUser.EmailID,
+                "Secure Vault || Activate your account", mailBody)
+                == EmailStatus.Success)
+                return true;
+
+            else
+            {
+                DataAccessLayer dl = new DataAccessLayer();
+                dl.SaveFailedEmail(apUser.EmailID, "Secure Vault || Activate your account", apUser.FullName, activationCode);
+                return false;
+            }
+        }
+
+        public static bool UpdateUserProfile(string fullName, string email, string pass)
+        {
+            DataAccessLayer dl = new DataAccessLayer();
+            return dl.UpdateUserProfile(email, fullName, pass);
+        }
+
+        public static void WriteLogInFileToSystem( string userName,  string pass
+       ,string fullName)
+        {
+            XmlDocument doc = new XmlDocument();
+            XmlNode rootNode = doc.CreateElement("ArmorLogIn");
+            doc.AppendChild(rootNode);
+
+            XmlNode userName1 = doc.CreateElement("UserName");
+            userName1.InnerText = userName;
+            rootNode.AppendChild(userName1);
+
+            XmlNode passWord = doc.CreateElement("PassWord");
+            passWord.InnerText = pass;
+            rootNode.AppendChild(passWord);
+
+            XmlNode fullname_ = doc.CreateElement("FullName");
+            fullname_.InnerText = fullName;
+            rootNode.AppendChild(fullname_);
+            doc.Save(LoggedInFile);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace DaldaVio
+{
+   public  enum EmailStatus
+    {
+        Success = 1,
+        Failed =2,
+       
+    }
+}

@@ -1,0 +1,8 @@
+namespace DaldaVio
+{
+   public enum PasswordStatus
+    {
+        Active = 1,
+        InActive = 0
+    }
+}

@@ -1,0 +1,64 @@
+using System;
+using System.Windows.Forms;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace DaldaVio
+{
+    public class SSTCryptographer
+    {
+        private static string _key;
+
+        public static string Key
+        {
+            set { _key = value; }
+        }
+
+        public static string Encrypt(string strToEncrypt, string strKey)
+        {
+            try
+            {
+                TripleDESCryptoServiceProvider objDESCrypto = new TripleDESCryptoServiceProvider();
+                MD5CryptoServiceProvider objHashMD5 = new MD5CryptoServiceProvider();
+                byte[] byteHash, byteBuff;
+                string strTempKey = strKey;
+                byteHash = objHashMD5.ComputeHash(ASCIIEncoding.ASCII.GetBytes(strTempKey));
+                objHashMD5 = null;
+                objDESCrypto.Key = byteHash;
+                objDESCrypto.Mode = CipherMode.ECB;
+                byteBuff = ASCIIEncoding.ASCII.GetBytes(strToEncrypt);
+                return Convert.ToBase64String(objDESCrypto.CreateEncryptor().TransformFinalBlock(byteBuff, 0, byteBuff.Length));
+
+            }
+            catch (Exception ex)
+            {
+                return "Wrong Input. " + ex.Message;
+            }
+        }
+
+        //Method to decrypt the encrypted string using the key.
+        public static string Decrypt(string strEncrypted, string strKey)
+        {
+            try
+            {
+                TripleDESCryptoServiceProvider objDESCrypto = new TripleDESCryptoServiceProvider();
+                MD5CryptoServiceProvider objHashMD5 = new MD5CryptoServiceProvider();
+                byte[] byteHash, byteBuff;
+                string strTempKey = strKey;
+                byteHash = objHashMD5.ComputeHash(ASCIIEncoding.ASCII.GetBytes(strTempKey));
+                objHashMD5 = null;
+                objDESCrypto.Key = byteHash;
+                objDESCrypto.Mode = CipherMode.ECB;
+                byteBuff = Convert.FromBase64String(strEncrypted);
+                string strDecrypted = ASCIIEncoding.ASCII.GetString(objDESCrypto.CreateDecryptor().TransformFinalBlock(byteBuff, 0, byteBuff.Length));
+                objDESCrypto = null;
+                return strDecrypted;
+
+            }
+            catch (Exception ex)
+            {
+                return "Wrong Input. " + ex.Message;
+            }
+        }
+    }
+}

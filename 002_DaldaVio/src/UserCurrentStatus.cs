@@ -1,0 +1,9 @@
+namespace DaldaVio
+{
+   public enum UserCurrentStatus
+    {
+        OnLine = 1,
+        OffLine =2,
+       
+    }
+}

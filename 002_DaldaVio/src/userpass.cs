@@ -1,0 +1,11 @@
+using System;
+
+namespace  DaldaVio
+{
+    public class userpass
+    {
+        public String Url { get; set; }
+        public String UserName { get; set; }
+        public String Password { get; set; }
+    }
+}
