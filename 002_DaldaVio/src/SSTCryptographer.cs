@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Windows.Forms;
 using System.Security.Cryptography;
 using System.Text;
@@ -7,11 +8,21 @@ namespace DaldaVio
 {
     public class SSTCryptographer
     {
-        private static string _key;
+        private static string _key = ConfigurationManager.AppSettings["Key"];
 
         public static string Key
         {
             set { _key = value; }
+        }
+
+        public static string Encrypt(string strToEncrypt)
+        {
+            return Encrypt(strToEncrypt, _key);
+        }
+
+        public static string Decrypt(string strEncrypted)
+        {
+            return Decrypt(strEncrypted, _key);
         }
 
         public static string Encrypt(string strToEncrypt, string strKey)

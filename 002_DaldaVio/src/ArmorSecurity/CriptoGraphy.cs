@@ -1,0 +1,8 @@
+using DaldaVio;
+
+namespace ArmorSecurity
+{
+    public class CriptoGraphy : SSTCryptographer
+    {
+    }
+}
