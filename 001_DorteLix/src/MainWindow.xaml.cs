@@ -212,6 +212,7 @@ namespace DorteLix
 
         void popuptimer_Tick(object sender, EventArgs e)
         {
+            shownotiofication();
         }
         /// <summary>
         /// Keeps a single reminder window. A hidden one is left alone. A visible one is closed and
@@ -492,6 +493,7 @@ namespace DorteLix
                 this.Opacity = 0.8;
                 generatepass.ShowDialog();
                 this.Opacity = 1;
+                getPass();
             }
             catch (Exception ex)
             {
@@ -511,7 +513,11 @@ namespace DorteLix
         }
         private void CheckForUpdate_Click(object sender, RoutedEventArgs e)
         {
-            MessageBox.Show("This app is updated");
+            Version newVersion;
+            if (Version.TryParse(DataAccessLayer.NewVersion("DorteLix"), out newVersion) && newVersion > Assembly.GetExecutingAssembly().GetName().Version)
+                Update_App("False");
+            else
+                MessageBox.Show("This app is updated");
         }
 
         private void trackBilling_Click(object sender, RoutedEventArgs e)

@@ -542,8 +542,8 @@ namespace DaldaVio
                 //instantiate the command object with cmdText and cn object
                 SqlCommand cmd = new SqlCommand("insertClientPass", cn);
                 cmd.CommandType = CommandType.StoredProcedure;
-                cmd.Parameters.AddWithValue("@userID", SystemConfiguartion.MachineMac);
-                cmd.Parameters.AddWithValue("@mac", SystemConfiguartion.MachineMac);
+                cmd.Parameters.AddWithValue("@userID", cp.UserID);
+                cmd.Parameters.AddWithValue("@mac", cp.MacAddress);
                 cmd.Parameters.AddWithValue("@url", cp.Url);
                 cmd.Parameters.AddWithValue("@user", cp.UserName);
                 cmd.Parameters.AddWithValue("@pass", ArmorSecurity.CriptoGraphy.Encrypt(cp.Password));

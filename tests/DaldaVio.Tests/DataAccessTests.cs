@@ -13,11 +13,14 @@ namespace DaldaVio.Tests
         public void PasswordIsSavedListedDecryptedAndDeleted()
         {
             string url = "https://mail.example.com/" + Guid.NewGuid();
+            ApplicationUsers.WriteLogInFileToSystem("anna@example.com", CriptoGraphy.Encrypt("pw"), "Anna");
             ClientPass.InsertNewPassword(new userpass { Url = url, UserName = "anna", Password = "p@ss word" });
+            File.Delete(ApplicationUsers.LoggedInFile);
 
             ClientPass saved = ClientPass.GetAllClientPass().Single(cp => cp.Url == url && cp.MacAddress == SystemConfiguartion.MachineMac);
             Assert.Equal("p@ss word", saved.Password);
             Assert.Equal("anna", saved.UserName);
+            Assert.Equal("anna@example.com", saved.UserID);
             Assert.NotEqual("p@ss word", Sql("select Password from tblClientPass where AutoID=@p0", saved.AutoID));
 
             ClientPass.DeletePassword(saved.AutoID.ToString());
