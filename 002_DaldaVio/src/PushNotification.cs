@@ -68,7 +68,13 @@ namespace DaldaVio
         {
             using (SqlConnection conn = new SqlConnection(PushNotification.CS))
             {
-
+                List<string> deliveredTos = message.MDeleveredTos ?? new List<string>();
+                deliveredTos.Add(GetMacAddress());
+                SqlCommand cmd = new SqlCommand("update tblScheduledMessages set MDeleveredTos=@deliveredTos where AutoID=@autoID", conn);
+                cmd.Parameters.AddWithValue("@deliveredTos", string.Join(",", deliveredTos));
+                cmd.Parameters.AddWithValue("@autoID", message.AutoID);
+                conn.Open();
+                cmd.ExecuteNonQuery();
             }
         }
 

@@ -173,7 +173,7 @@ namespace SqlServer
                     string id = rd.UnicodeBytes(rd.UShort());
                     string options = rd.UnicodeBytes(rd.UShort());
                     int at = options.IndexOf("service=", StringComparison.OrdinalIgnoreCase);
-                    string service = options.Substring(at + 8).Split(';')[0];
+                    string service = options.Substring(at + 8).Split(';')[0].Trim('"');
                     notification = new[] { id, service };
                 }
                 rd.Position = next;
