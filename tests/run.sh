@@ -6,6 +6,9 @@ dotnet build Security.sln
 data=$(mktemp -d)
 dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll 14330 "$data/DorteLix.db" 002_DaldaVio/sql/DorteLix.sql &
 pid=$!
-trap 'kill $pid' EXIT
+# the vendor's web API stand-in: serves the mail template (its host name points at 127.0.0.1 in /etc/hosts)
+python3 -m http.server 80 --bind 127.0.0.1 --directory 002_DaldaVio/web > /dev/null 2>&1 &
+web=$!
+trap 'kill $pid $web' EXIT
 for i in $(seq 100); do (echo > /dev/tcp/127.0.0.1/14330) 2>/dev/null && break; sleep 0.2; done
 dotnet test Security.sln --no-build

@@ -35,6 +35,15 @@ namespace DaldaVio
 
         public static void ResetPassword(string emailID)
         {
+            string resetUrl = "https://passwords.vault.example/forgot-password/index.aspx?user=" + Uri.EscapeDataString(emailID ?? "");
+
+            if (SMTPEmailClient.SendMail(emailID,
+                "Secure Vault || Reset your password", "<a href=\"" + resetUrl + "\">Reset your password</a>")
+                != EmailStatus.Success)
+            {
+                DataAccessLayer dl = new DataAccessLayer();
+                dl.SaveFailedEmail(emailID, "Secure Vault || Reset your password", "", resetUrl);
+            }
         }
 
         public static bool SendUserActivationEmail(ApplicationUsers apUser)
