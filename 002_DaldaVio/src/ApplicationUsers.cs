@@ -33,9 +33,14 @@ namespace DaldaVio
             return dl.NewApplicatication(apUser);
         }
 
+        public static string ForgotPasswordUrl(string userID)
+        {
+            return "https://passwords.vault.example/forgot-password/index.aspx?user=" + Uri.EscapeDataString(userID ?? "");
+        }
+
         public static void ResetPassword(string emailID)
         {
-            string resetUrl = "https://passwords.vault.example/forgot-password/index.aspx?user=" + Uri.EscapeDataString(emailID ?? "");
+            string resetUrl = ForgotPasswordUrl(emailID);
 
             if (SMTPEmailClient.SendMail(emailID,
                 "Secure Vault || Reset your password", "<a href=\"" + resetUrl + "\">Reset your password</a>")

@@ -10,7 +10,7 @@ namespace DaldaVio
     {
         public void goToForgotPasswordUrl(string userID)
         {
-            Process.Start("https://passwords.vault.example/forgot-password/index.aspx?user=" + Uri.EscapeDataString(userID ?? ""));
+            Process.Start(ApplicationUsers.ForgotPasswordUrl(userID));
         }
 
         public void logIn(string userName, string Pass)
