@@ -128,9 +128,9 @@ CREATE TABLE tblScheduledMessages (
 INSERT INTO tblSoftwareConfiguaration (Reg_Number, Un_Reg_Number, Reg_EmailID, Un_Reg_EmailID)
 VALUES ('1-800-555-0100', '1-800-555-0100', 'care@vault-vendor.example', 'care@vault-vendor.example');
 
--- No mail server runs on this machine: sending fails and the mail is kept to send again.
+-- The mail server stand-in (stubs/Smtp), with its password as CriptoGraphy cipher text under the Key of the config files.
 INSERT INTO tblSMTPEmailClient (ServerName, EmailID, Password, Host, Port, DateTime)
-VALUES ('DorteLix', 'care@vault-vendor.example', '', '127.0.0.1', 25, getdate());
+VALUES ('DorteLix', 'care@vault-vendor.example', '5O0jY7NE62WKVdNMrWDJ/A==', '127.0.0.1', 2525, getdate());
 GO
 
 CREATE PROCEDURE insertClientPass @userID nvarchar(256), @mac nvarchar(64), @url nvarchar(max), @user nvarchar(256), @pass nvarchar(max)
