@@ -27,7 +27,7 @@ namespace SqlServer
             Run("ATTACH ':memory:' AS sys", null, null);
             Run("CREATE TABLE sys.databases (database_id int, name nvarchar, is_broker_enabled bit)", null, null);
             Run("INSERT INTO sys.databases VALUES (1, 'DorteLix', 1)", null, null);
-            Run("CREATE TABLE IF NOT EXISTS __procedures (name TEXT PRIMARY KEY, body TEXT)", null, null);
+            Run("CREATE TABLE IF NOT EXISTS __procedures (name TEXT PRIMARY KEY COLLATE NOCASE, body TEXT)", null, null);
         }
 
         /// <summary>Runs a script of batches separated by GO lines.</summary>
@@ -71,6 +71,19 @@ namespace SqlServer
                     parameters[m.Groups[1].Value] = Guid.NewGuid();
                     return null;
                 }
+                // SqlDependency.Stop: drops what Start made
+                m = Regex.Match(sql, @"DROP\s+SERVICE\s+\[([^\]]+)\].*DROP\s+PROCEDURE\s+\[([^\]]+)\]", Options);
+                if (m.Success)
+                {
+                    string service = m.Groups[1].Value;
+                    Run("DELETE FROM __procedures WHERE name = @name", new Dictionary<string, object> { { "@name", m.Groups[2].Value } }, null);
+                    lock (_notifyLock)
+                    {
+                        _messages.Remove(service);
+                        _subscriptions.RemoveAll(s => s[2] == service);
+                    }
+                    return null;
+                }
                 // SqlDependency's listener: waits for a notification of its service
                 m = Regex.Match(sql, @"WAITFOR\s*\(\s*RECEIVE.*\bfrom\s+\[([^\]]+)\]\s*\)\s*,\s*TIMEOUT\s+(@\w+)", Options);
                 if (m.Success)
@@ -78,8 +91,19 @@ namespace SqlServer
                     results.Add(Receive(m.Groups[1].Value, Convert.ToInt32(parameters[m.Groups[2].Value]), session));
                     return null;
                 }
-                foreach (string statement in Split(sql))
-                    results.Add(Run(Translate(statement), parameters, notification));
+                lock (_db) // one caller's batch or procedure runs whole before another's
+                {
+                    try
+                    {
+                        foreach (string statement in Split(sql))
+                            results.Add(Run(Translate(statement), parameters, notification));
+                    }
+                    catch when (SQLitePCL.raw.sqlite3_get_autocommit(_db.Handle) == 0)
+                    {
+                        Run("ROLLBACK", null, null); // a batch that fails leaves no transaction open
+                        throw;
+                    }
+                }
                 return null;
             }
             catch (Exception ex)
@@ -115,6 +139,8 @@ namespace SqlServer
                 s = "SELECT " + s.Substring(top.Length) + " LIMIT " + top.Groups[1].Value;
             s = Regex.Replace(s, @"\bint\s+IDENTITY\s*\(\s*\d+\s*,\s*\d+\s*\)\s+PRIMARY\s+KEY", "INTEGER PRIMARY KEY AUTOINCREMENT", Options);
             s = Regex.Replace(s, @"\(\s*max\s*\)", "", Options);
+            if (Regex.IsMatch(s, @"^CREATE\s+TABLE", Options)) // text compares as the announced collation does: ignoring case
+                s = Regex.Replace(s, @"\bnvarchar\b(\s*\(\s*\d+\s*\))?", "$0 COLLATE NOCASE", Options);
             s = Regex.Replace(s, @"SCOPE_IDENTITY\s*\(\s*\)", "last_insert_rowid()", Options);
             s = Regex.Replace(s, "@@ROWCOUNT", "changes()", Options);
             Match insert = Regex.Match(s, @"^insert\s+into\s+\[?(\w+)\]?\s+values\s*\(", Options);
