@@ -59,16 +59,17 @@ namespace DorteLix
         public MainWindow()
         {
             InitializeComponent();
-            // Overwrites the static phone and mail defaults only when a configuration is returned.
-            // With no configuration the built-in values stay.
-            getSoftwareConfig();
-            lblMail.Content = mail;
-            // Registration decides the version label, the Register link and the trial timer. It
+            // Registration decides the contact shown, the version label, the Register link and the trial timer. It
             // also gates show, copy, delete and download in the handlers below.
             if (BusinessAccessLayer.IsRegisteredVersion())
             {
                 _isRegistered = true;
             }
+            // Overwrites the static phone and mail defaults only when a configuration is returned.
+            // With no configuration the built-in values stay.
+            getSoftwareConfig();
+            lblMail.Content = mail;
+            lblPhone.Content = phn;
             Version version = Assembly.GetExecutingAssembly().GetName().Version;
             if (_isRegistered)
             {

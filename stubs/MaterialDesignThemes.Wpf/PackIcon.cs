@@ -23,6 +23,11 @@ namespace MaterialDesignThemes.Wpf
             DependencyProperty.Register("Kind", typeof(PackIconKind), typeof(PackIcon),
                 new PropertyMetadata(PackIconKind.ContentCopy, (d, e) => ((PackIcon)d).Content = e.NewValue.ToString()));
 
+        public PackIcon()
+        {
+            Content = Kind.ToString(); // the default kind shows too: its change callback never runs
+        }
+
         public PackIconKind Kind
         {
             get { return (PackIconKind)GetValue(KindProperty); }
