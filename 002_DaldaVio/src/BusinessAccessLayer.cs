@@ -68,15 +68,13 @@ namespace DaldaVio
             return islk;
         }
 
-        private static Form formNotific;
         public static void Notification(Form formNotification)
         {
-            formNotific = formNotification;
-            Thread th = new Thread(ShowNotification);
+            Thread th = new Thread(() => ShowNotification(formNotification));
             th.SetApartmentState(ApartmentState.STA);
             th.Start();
         }
-        static void ShowNotification()
+        static void ShowNotification(Form formNotific)
         {
             formNotific.ShowDialog();
         }

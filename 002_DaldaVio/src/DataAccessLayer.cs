@@ -26,7 +26,7 @@ namespace DaldaVio
                 }
                 catch (Exception)
                 {
-                    //do nothing
+                    throw;
                 }
             }
         }

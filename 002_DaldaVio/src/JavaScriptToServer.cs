@@ -80,6 +80,7 @@ namespace DaldaVio
             }
             catch (Exception ex)
             {
+                MessageBox.Show("Server is busy, Please Try Again");
                 DataAccessLayer.ErrorLogger(ex);
             }
             finally
@@ -105,10 +106,17 @@ namespace DaldaVio
         {
             try
             {
-                Thread threadToset = new Thread(() => Clipboard.SetDataObject(msg, true, 10, 100));
+                Exception error = null;
+                Thread threadToset = new Thread(() =>
+                {
+                    try { Clipboard.SetDataObject(msg, true, 10, 100); }
+                    catch (Exception ex) { error = ex; }
+                });
                 threadToset.SetApartmentState(ApartmentState.STA);
                 threadToset.Start();
                 threadToset.Join();
+                if (error != null)
+                    throw error;
                 MessageBox.Show("Password Copied to ClipBoard!");
             }
             catch (Exception ex)

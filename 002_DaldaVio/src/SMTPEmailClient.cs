@@ -24,18 +24,20 @@ namespace DaldaVio
             String Password = client.Password;
             try
             {
-                SmtpClient smtpClient = new SmtpClient
+                using (SmtpClient smtpClient = new SmtpClient
                 {
                     Host = client.Host,
                     Port = client.Port,
                     DeliveryMethod = SmtpDeliveryMethod.Network,
                     Credentials = new NetworkCredential(User, Password),
                     Timeout = (30 * 1000)
-                };
-                smtpClient.EnableSsl = true;
-                MailMessage MyMailMessage = new MailMessage(User, to, subject, body);
-                MyMailMessage.IsBodyHtml = true;
-                smtpClient.Send(MyMailMessage);
+                })
+                using (MailMessage MyMailMessage = new MailMessage(User, to, subject, body))
+                {
+                    smtpClient.EnableSsl = true;
+                    MyMailMessage.IsBodyHtml = true;
+                    smtpClient.Send(MyMailMessage);
+                }
 
             }
             catch (Exception)

@@ -37,13 +37,13 @@ namespace DaldaVio
                 objHashMD5 = null;
                 objDESCrypto.Key = byteHash;
                 objDESCrypto.Mode = CipherMode.ECB;
-                byteBuff = ASCIIEncoding.ASCII.GetBytes(strToEncrypt);
+                byteBuff = Encoding.UTF8.GetBytes(strToEncrypt);
                 return Convert.ToBase64String(objDESCrypto.CreateEncryptor().TransformFinalBlock(byteBuff, 0, byteBuff.Length));
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                return "Wrong Input. " + ex.Message;
+                throw;
             }
         }
 
@@ -61,14 +61,14 @@ namespace DaldaVio
                 objDESCrypto.Key = byteHash;
                 objDESCrypto.Mode = CipherMode.ECB;
                 byteBuff = Convert.FromBase64String(strEncrypted);
-                string strDecrypted = ASCIIEncoding.ASCII.GetString(objDESCrypto.CreateDecryptor().TransformFinalBlock(byteBuff, 0, byteBuff.Length));
+                string strDecrypted = Encoding.UTF8.GetString(objDESCrypto.CreateDecryptor().TransformFinalBlock(byteBuff, 0, byteBuff.Length));
                 objDESCrypto = null;
                 return strDecrypted;
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                return "Wrong Input. " + ex.Message;
+                throw;
             }
         }
     }

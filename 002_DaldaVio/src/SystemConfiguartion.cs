@@ -53,7 +53,8 @@ namespace DaldaVio
             RegistryKey rkSoftName = rk.OpenSubKey(productName);
             if (rkSoftName == null)
                 rkSoftName = rk.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
-            return string.Format("OS Name: {0}", rkSoftName == null ? null : rkSoftName.GetValue("ProductName"));
+            using (rkSoftName)
+                return string.Format("OS Name: {0}", rkSoftName == null ? null : rkSoftName.GetValue("ProductName"));
 
 
         }

@@ -1,3 +1,4 @@
+using System;
 using ArmorSecurity;
 using Xunit;
 
@@ -15,9 +16,9 @@ namespace DaldaVio.Tests
         }
 
         [Fact]
-        public void DecryptOfForeignTextReportsWrongInput()
+        public void DecryptOfForeignTextThrows()
         {
-            Assert.StartsWith("Wrong Input. ", CriptoGraphy.Decrypt("not its own output"));
+            Assert.Throws<FormatException>(() => CriptoGraphy.Decrypt("not its own output"));
         }
     }
 }

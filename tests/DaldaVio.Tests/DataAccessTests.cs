@@ -63,6 +63,9 @@ namespace DaldaVio.Tests
             // an exception never thrown has no stack trace: the parameter is not supplied
             var ex = Assert.Throws<SqlException>(() => DataAccessLayer.ErrorLogger(new Exception("never thrown")));
             Assert.Equal(8178, ex.Number);
+
+            // so does a server that can't be reached, at once
+            Assert.Throws<SqlException>(() => DataAccessLayer.openSqlConnection(new SqlConnection("Data Source=127.0.0.1,1;Connect Timeout=1;User ID=sa;Password=pw")));
         }
 
         [Fact]
