@@ -175,8 +175,8 @@ namespace DorteLix
             string mac = SystemConfiguartion.MachineMac;
             lspass = dl.clientPass();
             lspass = lspass.Where(lkl => lkl.MacAddress == mac).ToList();
-            // Cleared before refilling, so repeated loads never duplicate rows.
-            lsuserpass.Clear();
+            // Filled in a new list that replaces the shown one, so loads running at once never share rows.
+            List<ClientPass> rows = new List<ClientPass>();
             if (lspass.Count != 0)
             {
                 foreach (ClientPass lkl in lspass)
@@ -184,13 +184,14 @@ namespace DorteLix
                     string[] Url = lkl.Url.Split('/');
                     // The favicon image comes from the public Google favicon service for that
                     // host.
-                    lsuserpass.Add(new ClientPass { AutoID = lkl.AutoID, DateTime = lkl.DateTime, MacAddress = lkl.MacAddress, Password = lkl.Password, PasswordStatus = lkl.PasswordStatus, Url = Url[2], UserID = lkl.UserID, UserName = lkl.UserName, HidePassword = "********", HideImage = "EyeOffOutline", WebsiteUrl = "https://www.google.com/s2/favicons?domain=" + Url[2] });
+                    rows.Add(new ClientPass { AutoID = lkl.AutoID, DateTime = lkl.DateTime, MacAddress = lkl.MacAddress, Password = lkl.Password, PasswordStatus = lkl.PasswordStatus, Url = Url[2], UserID = lkl.UserID, UserName = lkl.UserName, HidePassword = "********", HideImage = "EyeOffOutline", WebsiteUrl = "https://www.google.com/s2/favicons?domain=" + Url[2] });
 
 
 
                 }
 
             }
+            lsuserpass = rows;
         }
 
         private void getSoftwareConfig()
@@ -557,7 +558,7 @@ namespace DorteLix
                             ud.password = lk.Password;
                             lsdownload.Add(ud);
                         }
-                        lsdownload = lsdownload.Distinct().ToList();
+                        lsdownload = lsdownload.GroupBy(ud => new { ud.account, ud.name, ud.password }).Select(g => g.First()).ToList();
                         if (lsdownload.Count == 0)
                         {
                             MessageBox.Show("No password Found For Download");
