@@ -4,10 +4,10 @@ set -e
 cd "$(dirname "$0")/.."
 dotnet build Security.sln
 data=$(mktemp -d)
-dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll 14330 "$data/DorteLix.db" 002_DaldaVio/sql/DorteLix.sql &
+dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll 14330 "$data/DorteLix.db" DaldaVio/sql/DorteLix.sql &
 pid=$!
 # the vendor's web API stand-in: serves the mail template (its host name points at 127.0.0.1 in /etc/hosts)
-python3 -m http.server 80 --bind 127.0.0.1 --directory 002_DaldaVio/web > /dev/null 2>&1 &
+python3 -m http.server 80 --bind 127.0.0.1 --directory DaldaVio/web > /dev/null 2>&1 &
 web=$!
 # the mail server stand-in, with a certificate for 127.0.0.1 that Mono trusts; the tests read its folder
 certs="$HOME/.config/DorteLix"
