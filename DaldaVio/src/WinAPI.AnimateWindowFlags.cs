@@ -1,15 +1,7 @@
-using System;
-using System.Runtime.InteropServices;
-using System.Windows.Forms;
-
-namespace DorteLix
+namespace DaldaVio
 {
-    public class WinAPI2
+    public partial class WinAPI
     {
-        
-        [DllImport("user32.dll", CharSet = CharSet.Auto)]
-        public static extern int AnimateWindow(IntPtr hwand, int dwTime, int dwFlags);
-
         // Activate window from left to right
         public const int AW_HOR_POSITIVE = 0X00000001;
 
