@@ -111,7 +111,7 @@ namespace DaldaVio
 
         public static List<string> GetMacAddress(string macString)
         {
-            return macString.Split(',').ToList(); ;
+            return macString.Split(',').ToList();
         }
 
         public static LicenceXmlDocumnet XmlLicenceFile()

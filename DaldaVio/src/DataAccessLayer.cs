@@ -20,14 +20,7 @@ namespace DaldaVio
         {
             while (cn.State != ConnectionState.Open)
             {
-                try
-                {
-                    cn.Open();
-                }
-                catch (Exception)
-                {
-                    throw;
-                }
+                cn.Open();
             }
         }
 
@@ -300,13 +293,11 @@ namespace DaldaVio
         {
             //the temporary storage of the licence objects in list format
             List<LicenceKeys> listOfLK = new List<LicenceKeys>();
-            LicenceKeys temp = new LicenceKeys();
 
             try
             {
                 DataAccessLayer dal = new DataAccessLayer();
-                temp = dal.LicenceKeysListSubscription().Where(lk => lk.MacAddresses.Contains(mac)).FirstOrDefault();
-                listOfLK.Add(temp);
+                listOfLK.Add(dal.LicenceKeysListSubscription().Where(lk => lk.MacAddresses.Contains(mac)).FirstOrDefault());
             }
             catch (Exception ex)
             {

@@ -54,7 +54,7 @@ namespace DaldaVio
                         message.AutoID = Convert.ToInt32(reader["AutoID"]);
                         message.MBody = reader["MBody"].ToString();
                         message.MDateTime = Convert.ToDateTime(reader["MDateTime"]);
-                        message.MDeleveredTos = reader["MDeleveredTos"] == DBNull.Value ? message.MDeleveredTos = null : GetList(reader["MDeleveredTos"].ToString());
+                        message.MDeleveredTos = reader["MDeleveredTos"] == DBNull.Value ? null : GetList(reader["MDeleveredTos"].ToString());
                         message.MHeader = reader["MHeader"].ToString();
                         message.MReadMoreLink = reader["MReadMoreLink"].ToString();
                         messages.Add(message);
@@ -80,7 +80,7 @@ namespace DaldaVio
 
         private List<string> GetList(string str)
         {
-            return str.Split(new Char[] { ',' }).ToList<string>();
+            return str.Split(new Char[] { ',' }).ToList();
         }
         private void dep_OnChange(object sender, SqlNotificationEventArgs e)
         {

@@ -19,7 +19,7 @@ namespace DaldaVio
         public static EmailStatus SendMail(string to, string subject, string body)
         {
             EmailStatus sendStatus = EmailStatus.Success;
-            SMTPEmailClient client = smtpClient("DorteLix"); ;
+            SMTPEmailClient client = smtpClient("DorteLix");
             String User = client.EmailID;
             String Password = client.Password;
             try

@@ -27,49 +27,31 @@ namespace DaldaVio
 
         public static string Encrypt(string strToEncrypt, string strKey)
         {
-            try
-            {
-                TripleDESCryptoServiceProvider objDESCrypto = new TripleDESCryptoServiceProvider();
-                MD5CryptoServiceProvider objHashMD5 = new MD5CryptoServiceProvider();
-                byte[] byteHash, byteBuff;
-                string strTempKey = strKey;
-                byteHash = objHashMD5.ComputeHash(ASCIIEncoding.ASCII.GetBytes(strTempKey));
-                objHashMD5 = null;
-                objDESCrypto.Key = byteHash;
-                objDESCrypto.Mode = CipherMode.ECB;
-                byteBuff = Encoding.UTF8.GetBytes(strToEncrypt);
-                return Convert.ToBase64String(objDESCrypto.CreateEncryptor().TransformFinalBlock(byteBuff, 0, byteBuff.Length));
-
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            TripleDESCryptoServiceProvider objDESCrypto = new TripleDESCryptoServiceProvider();
+            MD5CryptoServiceProvider objHashMD5 = new MD5CryptoServiceProvider();
+            byte[] byteHash, byteBuff;
+            byteHash = objHashMD5.ComputeHash(ASCIIEncoding.ASCII.GetBytes(strKey));
+            objHashMD5 = null;
+            objDESCrypto.Key = byteHash;
+            objDESCrypto.Mode = CipherMode.ECB;
+            byteBuff = Encoding.UTF8.GetBytes(strToEncrypt);
+            return Convert.ToBase64String(objDESCrypto.CreateEncryptor().TransformFinalBlock(byteBuff, 0, byteBuff.Length));
         }
 
         //Method to decrypt the encrypted string using the key.
         public static string Decrypt(string strEncrypted, string strKey)
         {
-            try
-            {
-                TripleDESCryptoServiceProvider objDESCrypto = new TripleDESCryptoServiceProvider();
-                MD5CryptoServiceProvider objHashMD5 = new MD5CryptoServiceProvider();
-                byte[] byteHash, byteBuff;
-                string strTempKey = strKey;
-                byteHash = objHashMD5.ComputeHash(ASCIIEncoding.ASCII.GetBytes(strTempKey));
-                objHashMD5 = null;
-                objDESCrypto.Key = byteHash;
-                objDESCrypto.Mode = CipherMode.ECB;
-                byteBuff = Convert.FromBase64String(strEncrypted);
-                string strDecrypted = Encoding.UTF8.GetString(objDESCrypto.CreateDecryptor().TransformFinalBlock(byteBuff, 0, byteBuff.Length));
-                objDESCrypto = null;
-                return strDecrypted;
-
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            TripleDESCryptoServiceProvider objDESCrypto = new TripleDESCryptoServiceProvider();
+            MD5CryptoServiceProvider objHashMD5 = new MD5CryptoServiceProvider();
+            byte[] byteHash, byteBuff;
+            byteHash = objHashMD5.ComputeHash(ASCIIEncoding.ASCII.GetBytes(strKey));
+            objHashMD5 = null;
+            objDESCrypto.Key = byteHash;
+            objDESCrypto.Mode = CipherMode.ECB;
+            byteBuff = Convert.FromBase64String(strEncrypted);
+            string strDecrypted = Encoding.UTF8.GetString(objDESCrypto.CreateDecryptor().TransformFinalBlock(byteBuff, 0, byteBuff.Length));
+            objDESCrypto = null;
+            return strDecrypted;
         }
     }
 }
