@@ -120,7 +120,7 @@ namespace DorteLix
         {
             try
             {
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     // List<T> raises no change notifications. Setting ItemsSource to null first
                     // forces the ListView to read the list again.
@@ -129,7 +129,7 @@ namespace DorteLix
                     metroProgres.Visibility = Visibility.Hidden;
                     stackPasswordlist.Opacity = 1;
 
-                }));
+                });
 
             }
             catch (Exception ex)
@@ -146,12 +146,12 @@ namespace DorteLix
 
                 // DoWork runs off the UI thread, so the progress ring and the dimming must go
                 // through the Dispatcher.
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     metroProgres.Visibility = Visibility.Visible;
                     stackPasswordlist.Opacity = 0.4;
 
-                }));
+                });
                 // 100 sleeps of 50 ms each hold the progress ring for about 5 seconds before
                 // loading.
                 for (int i = 0; i < 100; i++)
@@ -275,10 +275,6 @@ namespace DorteLix
                 _notifyIcon.ShowBalloonTip(500);
                 CreateContextMenu();
             }
-            else
-            {
-
-            }
         }
         private void CreateContextMenu()
         {
@@ -351,12 +347,11 @@ namespace DorteLix
             {
                 if (_isRegistered)
                 {
-                    PackIcon eyetest = new PackIcon();
-                    eyetest = (sender as PackIcon);
+                    PackIcon eyetest = sender as PackIcon;
                     if (eyetest.Kind == PackIconKind.EyeOutline)
                     {
 
-                        ClientPass lkl = lsuserpass.FirstOrDefault(d => d.AutoID.ToString() == eyetest.Uid.ToString());
+                        ClientPass lkl = lsuserpass.FirstOrDefault(d => d.AutoID.ToString() == eyetest.Uid);
                         if (lkl != null)
                         {
                             lkl.HidePassword = "********";
@@ -370,7 +365,7 @@ namespace DorteLix
                     else
                     {
                         eyetest.Kind = PackIconKind.EyeOutline;
-                        ClientPass lkl = lsuserpass.FirstOrDefault(d => d.AutoID.ToString() == eyetest.Uid.ToString());
+                        ClientPass lkl = lsuserpass.FirstOrDefault(d => d.AutoID.ToString() == eyetest.Uid);
                         if (lkl != null)
                         {
                             lkl.HidePassword = lkl.Password;
@@ -405,9 +400,8 @@ namespace DorteLix
             {
                 if (_isRegistered)
                 {
-                    PackIcon copy = new PackIcon();
-                    copy = (sender as PackIcon);
-                    ClientPass lkl = lsuserpass.FirstOrDefault(d => d.AutoID.ToString() == copy.Uid.ToString());
+                    PackIcon copy = sender as PackIcon;
+                    ClientPass lkl = lsuserpass.FirstOrDefault(d => d.AutoID.ToString() == copy.Uid);
                     if (lkl != null)
                     {
                         Clipboard.SetDataObject(lkl.Password);
@@ -433,9 +427,8 @@ namespace DorteLix
             {
                 if (_isRegistered)
                 {
-                    PackIcon copy = new PackIcon();
-                    copy = (sender as PackIcon);
-                    ClientPass lkl = lsuserpass.FirstOrDefault(d => d.AutoID.ToString() == copy.Uid.ToString());
+                    PackIcon copy = sender as PackIcon;
+                    ClientPass lkl = lsuserpass.FirstOrDefault(d => d.AutoID.ToString() == copy.Uid);
                     if (lkl != null)
                     {
                         ClientPass.DeletePassword(lkl.AutoID.ToString());
@@ -482,7 +475,7 @@ namespace DorteLix
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }
