@@ -87,17 +87,17 @@ namespace DaldaVio
             XmlNode rootNode = doc.CreateElement("ArmorLogIn");
             doc.AppendChild(rootNode);
 
-            XmlNode userName1 = doc.CreateElement("UserName");
-            userName1.InnerText = userName;
-            rootNode.AppendChild(userName1);
+            XmlNode userNameNode = doc.CreateElement("UserName");
+            userNameNode.InnerText = userName;
+            rootNode.AppendChild(userNameNode);
 
-            XmlNode passWord = doc.CreateElement("PassWord");
-            passWord.InnerText = pass;
-            rootNode.AppendChild(passWord);
+            XmlNode passWordNode = doc.CreateElement("PassWord");
+            passWordNode.InnerText = pass;
+            rootNode.AppendChild(passWordNode);
 
-            XmlNode fullname_ = doc.CreateElement("FullName");
-            fullname_.InnerText = fullName;
-            rootNode.AppendChild(fullname_);
+            XmlNode fullNameNode = doc.CreateElement("FullName");
+            fullNameNode.InnerText = fullName;
+            rootNode.AppendChild(fullNameNode);
             doc.Save(LoggedInFile);
         }
     }

@@ -182,13 +182,13 @@ namespace DaldaVio
 
         public static bool IsAuthonticated()
         {
-            bool isisAuthonticated = false;
+            bool isAuthonticated = false;
             ApplicationUsers au = ApplicationUser();
             if (au != null)
             {
-                isisAuthonticated = true;
+                isAuthonticated = true;
             }
-            return isisAuthonticated;
+            return isAuthonticated;
         }
         public static bool IsRegisteredVersion()
         {

@@ -65,8 +65,8 @@ namespace DaldaVio
         {
             try
             {
-                ApplicationUsersSocial ausList = ApplicationUsersSocial.socialUsers().Where(su => su.EmailID == email).FirstOrDefault();
-                if (ausList == null)
+                ApplicationUsersSocial socialUser = ApplicationUsersSocial.socialUsers().Where(su => su.EmailID == email).FirstOrDefault();
+                if (socialUser == null)
                 {
                     ApplicationUsersSocial.NewSocialUser(name, email, tocken);
                 }

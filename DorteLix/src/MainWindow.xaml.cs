@@ -174,17 +174,17 @@ namespace DorteLix
         {
             string mac = SystemConfiguartion.MachineMac;
             lspass = dl.clientPass();
-            lspass = lspass.Where(lkl => lkl.MacAddress == mac).ToList();
+            lspass = lspass.Where(cp => cp.MacAddress == mac).ToList();
             // Filled in a new list that replaces the shown one, so loads running at once never share rows.
             List<ClientPass> rows = new List<ClientPass>();
             if (lspass.Count != 0)
             {
-                foreach (ClientPass lkl in lspass)
+                foreach (ClientPass cp in lspass)
                 {
-                    string[] Url = lkl.Url.Split('/');
+                    string[] Url = cp.Url.Split('/');
                     // The favicon image comes from the public Google favicon service for that
                     // host.
-                    rows.Add(new ClientPass { AutoID = lkl.AutoID, DateTime = lkl.DateTime, MacAddress = lkl.MacAddress, Password = lkl.Password, PasswordStatus = lkl.PasswordStatus, Url = Url[2], UserID = lkl.UserID, UserName = lkl.UserName, HidePassword = "********", HideImage = "EyeOffOutline", WebsiteUrl = "https://www.google.com/s2/favicons?domain=" + Url[2] });
+                    rows.Add(new ClientPass { AutoID = cp.AutoID, DateTime = cp.DateTime, MacAddress = cp.MacAddress, Password = cp.Password, PasswordStatus = cp.PasswordStatus, Url = Url[2], UserID = cp.UserID, UserName = cp.UserName, HidePassword = "********", HideImage = "EyeOffOutline", WebsiteUrl = "https://www.google.com/s2/favicons?domain=" + Url[2] });
 
 
 
@@ -347,15 +347,15 @@ namespace DorteLix
             {
                 if (_isRegistered)
                 {
-                    PackIcon eyetest = sender as PackIcon;
-                    if (eyetest.Kind == PackIconKind.EyeOutline)
+                    PackIcon eye = sender as PackIcon;
+                    if (eye.Kind == PackIconKind.EyeOutline)
                     {
 
-                        ClientPass lkl = lsuserpass.FirstOrDefault(d => d.AutoID.ToString() == eyetest.Uid);
-                        if (lkl != null)
+                        ClientPass cp = lsuserpass.FirstOrDefault(d => d.AutoID.ToString() == eye.Uid);
+                        if (cp != null)
                         {
-                            lkl.HidePassword = "********";
-                            lkl.HideImage = "EyeOffOutline";
+                            cp.HidePassword = "********";
+                            cp.HideImage = "EyeOffOutline";
                         }
                         lvUsers.ItemsSource = null;
                         lvUsers.ItemsSource = lsuserpass;
@@ -364,12 +364,12 @@ namespace DorteLix
                     }
                     else
                     {
-                        eyetest.Kind = PackIconKind.EyeOutline;
-                        ClientPass lkl = lsuserpass.FirstOrDefault(d => d.AutoID.ToString() == eyetest.Uid);
-                        if (lkl != null)
+                        eye.Kind = PackIconKind.EyeOutline;
+                        ClientPass cp = lsuserpass.FirstOrDefault(d => d.AutoID.ToString() == eye.Uid);
+                        if (cp != null)
                         {
-                            lkl.HidePassword = lkl.Password;
-                            lkl.HideImage = "EyeOutline";
+                            cp.HidePassword = cp.Password;
+                            cp.HideImage = "EyeOutline";
                         }
                         lvUsers.ItemsSource = null;
                         lvUsers.ItemsSource = lsuserpass;
@@ -401,10 +401,10 @@ namespace DorteLix
                 if (_isRegistered)
                 {
                     PackIcon copy = sender as PackIcon;
-                    ClientPass lkl = lsuserpass.FirstOrDefault(d => d.AutoID.ToString() == copy.Uid);
-                    if (lkl != null)
+                    ClientPass cp = lsuserpass.FirstOrDefault(d => d.AutoID.ToString() == copy.Uid);
+                    if (cp != null)
                     {
-                        Clipboard.SetDataObject(lkl.Password);
+                        Clipboard.SetDataObject(cp.Password);
                         MessageBox.Show("Password copied paste it anywhere");
                     }
                 }
@@ -427,11 +427,11 @@ namespace DorteLix
             {
                 if (_isRegistered)
                 {
-                    PackIcon copy = sender as PackIcon;
-                    ClientPass lkl = lsuserpass.FirstOrDefault(d => d.AutoID.ToString() == copy.Uid);
-                    if (lkl != null)
+                    PackIcon delete = sender as PackIcon;
+                    ClientPass cp = lsuserpass.FirstOrDefault(d => d.AutoID.ToString() == delete.Uid);
+                    if (cp != null)
                     {
-                        ClientPass.DeletePassword(lkl.AutoID.ToString());
+                        ClientPass.DeletePassword(cp.AutoID.ToString());
                         // Reloads from the store after deleting, including the 5 second progress
                         // delay.
                         getPass();
@@ -543,12 +543,12 @@ namespace DorteLix
                         // Rebuilt from the rows loaded for this machine, not from the filtered
                         // search view.
                         lsdownload.Clear();
-                        foreach(var lk in lsuserpass)
+                        foreach(var cp in lsuserpass)
                         {
                             UserDetail ud = new UserDetail();
-                            ud.account = lk.Url;
-                            ud.name = lk.UserName;
-                            ud.password = lk.Password;
+                            ud.account = cp.Url;
+                            ud.name = cp.UserName;
+                            ud.password = cp.Password;
                             lsdownload.Add(ud);
                         }
                         lsdownload = lsdownload.GroupBy(ud => new { ud.account, ud.name, ud.password }).Select(g => g.First()).ToList();
